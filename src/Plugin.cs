@@ -5,9 +5,6 @@ using BepInEx.Configuration;
 using BepInEx.Logging;
 using DimmerCombatParticleEffects.HitVfx;
 using HarmonyLib;
-using Jotunn.Configs;
-using Jotunn.Managers;
-using Jotunn.Utils;
 using UnityEngine;
 
 namespace DimmerCombatParticleEffects

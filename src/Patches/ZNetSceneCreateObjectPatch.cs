@@ -2,7 +2,6 @@ using BepInEx.Logging;
 using DimmerCombatParticleEffects.HitVfx;
 using HarmonyLib;
 using UnityEngine;
-using Logger = Jotunn.Logger;
 
 namespace DimmerCombatParticleEffects.Patches
 {

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Linq;
+using DimmerCombatParticleEffects;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The plugin's settings, scope, catalog and Harmony's patches are static: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DimmerCombatParticleEffects.Tests
+{
+    // Plays the loader's part around each test: the plugin is loaded before it and unloaded after,
+    // with the console captured as its log, and the game's part: what the test spawned is destroyed
+    // and the game's singletons cleared.
+    public abstract class PluginTest : IDisposable
+    {
+        private readonly TextWriter _console = Console.Out;
+        protected readonly StringWriter Log = new StringWriter();
+        protected readonly GameObject Loader = new GameObject("BepInEx_Manager");
+
+        protected PluginTest()
+        {
+            Console.SetOut(Log);
+            Loader.AddComponent<Plugin>();
+        }
+
+        public void Dispose()
+        {
+            Object.Destroy(Loader);
+            Alphas();
+            ZNet.instance = null;
+            ZNetScene.instance = null;
+            ObjectDB.instance = null;
+            Console.SetOut(_console);
+        }
+
+        // An effect list with one prefab: a white particle system at full alpha and size 1.
+        protected static EffectList Burst(string name = "vfx_hit")
+        {
+            GameObject prefab = new GameObject(name);
+            prefab.AddComponent<ParticleSystem>();
+            return new EffectList { m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = prefab } } };
+        }
+
+        // The start alpha of every particle system spawned since the last call, which are destroyed.
+        protected static float[] Alphas()
+        {
+            ParticleSystem[] spawned = Object.FindObjectsOfType<ParticleSystem>();
+            foreach (ParticleSystem particle in spawned)
+            {
+                Object.Destroy(particle.gameObject);
+            }
+            return spawned.Select(particle => particle.main.startColor.color.a).ToArray();
+        }
+    }
+}
