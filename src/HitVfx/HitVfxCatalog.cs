@@ -119,8 +119,13 @@ namespace DimmerCombatParticleEffects.HitVfx
 
         private static void AddItem(GameObject prefab)
         {
-            // AddItem accepts null from db.m_items, since GetComponent is called on the prefab
-            // without a check first.
+            // AddItem accepts null from db.m_items: a null prefab is skipped before GetComponent
+            // is called on it.
+            if (prefab == null)
+            {
+                return;
+            }
+
             ItemDrop drop = prefab.GetComponent<ItemDrop>();
             ItemDrop.ItemData.SharedData shared = drop?.m_itemData?.m_shared;
             if (shared == null)
