@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using DimmerCombatParticleEffects;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -18,12 +17,12 @@ namespace DimmerCombatParticleEffects.Tests
     {
         private readonly TextWriter _console = Console.Out;
         protected readonly StringWriter Log = new StringWriter();
-        protected readonly GameObject Loader = new GameObject("BepInEx_Manager");
+        protected GameObject Loader;
 
         protected PluginTest()
         {
             Console.SetOut(Log);
-            Loader.AddComponent<Plugin>();
+            Loader = Load();
         }
 
         public void Dispose()
@@ -36,12 +35,49 @@ namespace DimmerCombatParticleEffects.Tests
             Console.SetOut(_console);
         }
 
+        protected static GameObject Load()
+        {
+            GameObject loader = new GameObject("BepInEx_Manager");
+            loader.AddComponent<Plugin>();
+            return loader;
+        }
+
         // An effect list with one prefab: a white particle system at full alpha and size 1.
         protected static EffectList Burst(string name = "vfx_hit")
         {
             GameObject prefab = new GameObject(name);
             prefab.AddComponent<ParticleSystem>();
             return new EffectList { m_effectPrefabs = new[] { new EffectList.EffectData { m_prefab = prefab } } };
+        }
+
+        protected static T Victim<T>() where T : Character, new()
+        {
+            T victim = new GameObject(typeof(T).Name).AddComponent<T>();
+            victim.m_hitEffects = Burst();
+            victim.m_critHitEffects = Burst();
+            victim.m_backstabHitEffects = Burst();
+            return victim;
+        }
+
+        protected static void Hit(Character victim)
+        {
+            victim.ApplyDamage(new HitData(), true, true, HitData.DamageModifier.Normal);
+        }
+
+        // A scene with a creature whose hit burst is also a networked prefab, and an empty
+        // object database.
+        protected static Character CreatureInScene()
+        {
+            Character creature = Victim<Character>();
+            GameObject burst = creature.m_hitEffects.m_effectPrefabs[0].m_prefab;
+            ZNetScene.instance = new ZNetScene { m_prefabs = { creature.gameObject, burst } };
+            ObjectDB.instance = new ObjectDB();
+            return creature;
+        }
+
+        protected static void Spawn(string prefab)
+        {
+            ZNetScene.instance.CreateObject(new ZDO { m_prefab = prefab.GetStableHashCode() });
         }
 
         // The start alpha of every particle system spawned since the last call, which are destroyed.
