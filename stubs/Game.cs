@@ -31,7 +31,7 @@ public class HitData
     public bool m_crit;
     public bool m_backstab;
 
-    public enum DamageModifier { Normal, Resistant, Weak, Immune }
+    public enum DamageModifier { Normal }
 }
 
 public class Character : MonoBehaviour
