@@ -138,10 +138,13 @@ namespace DimmerCombatParticleEffects.HitVfx
 
         /// <summary>
         /// Brightness scales RGB and alpha scales A separately, so 0.5 brightness with alpha 1
-        /// turns (1, 0.8, 0.2, 1) into (0.5, 0.4, 0.1, 1).
+        /// turns (1, 0.8, 0.2, 1) into (0.5, 0.4, 0.1, 1). As in the gradient path, a multiplier
+        /// of 1 or more leaves its channels alone.
         /// </summary>
         private static Color Scale(Color colour, float alpha, float brightness)
         {
+            alpha = alpha < 1f ? alpha : 1f;
+            brightness = brightness < 1f ? brightness : 1f;
             return new Color(colour.r * brightness, colour.g * brightness, colour.b * brightness, colour.a * alpha);
         }
 
