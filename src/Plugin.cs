@@ -1,11 +1,8 @@
-using System;
 using System.Linq;
 using BepInEx;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using DimmerCombatParticleEffects.HitVfx;
 using HarmonyLib;
-using UnityEngine;
 
 namespace DimmerCombatParticleEffects
 {

@@ -1,7 +1,6 @@
 using System;
 using DimmerCombatParticleEffects.HitVfx;
 using HarmonyLib;
-using UnityEngine;
 
 namespace DimmerCombatParticleEffects.Patches
 {

@@ -1,4 +1,3 @@
-using BepInEx.Logging;
 using DimmerCombatParticleEffects.HitVfx;
 using HarmonyLib;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using System;
 using System.Runtime.CompilerServices;
 
 [assembly:IgnoresAccessChecksTo("assembly_valheim")]
