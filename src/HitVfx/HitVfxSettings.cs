@@ -218,26 +218,26 @@ namespace DimmerCombatParticleEffects.HitVfx
         // True when at least one source bucket that produced this
         // prefab is switched on. A prefab can be in several buckets at
         // once, so it is dampened if any one of them asks for it.
-        public static bool IsSourceEnabled(HitVfx.HitVfxSource source)
+        public static bool IsSourceEnabled(HitVfxSource source)
         {
             // Enabled is not checked here; the networked spawn hook checks it before calling this.
-            if ((source & HitVfx.HitVfxSource.Character) != 0 && CharacterHits.Value)
+            if ((source & HitVfxSource.Character) != 0 && CharacterHits.Value)
             {
                 return true;
             }
-            if ((source & HitVfx.HitVfxSource.Weapon) != 0 && WeaponHits.Value)
+            if ((source & HitVfxSource.Weapon) != 0 && WeaponHits.Value)
             {
                 return true;
             }
-            if ((source & HitVfx.HitVfxSource.Projectile) != 0 && ProjectileHits.Value)
+            if ((source & HitVfxSource.Projectile) != 0 && ProjectileHits.Value)
             {
                 return true;
             }
-            if ((source & HitVfx.HitVfxSource.Aoe) != 0 && AoeHits.Value)
+            if ((source & HitVfxSource.Aoe) != 0 && AoeHits.Value)
             {
                 return true;
             }
-            if ((source & HitVfx.HitVfxSource.StatusEffect) != 0 && StatusEffectVisuals.Value)
+            if ((source & HitVfxSource.StatusEffect) != 0 && StatusEffectVisuals.Value)
             {
                 return true;
             }
